@@ -10,6 +10,8 @@ using LabFusion.Player;
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(BehindYou.BehindYouMod), "BehindYou", "1.0.0", "BehindYou")]
+
 namespace BehindYou
 {
     public class BehindYouMod : MelonMod
