@@ -172,7 +172,7 @@ namespace BehindYou
             List<Rigidbody> heldBodies = new List<Rigidbody>();
             // If both hands grip the same object, it must be moved only once, or it would get the
             // hand offset twice.
-            HashSet<int> seenReceivers = new HashSet<int>();
+            HashSet<int> seenBodies = new HashSet<int>();
 
             for (int i = 0; i < hands.Length; i++)
             {
@@ -192,13 +192,13 @@ namespace BehindYou
                 }
 
                 HandReciever receiver = hand.AttachedReceiver;
-                if (receiver == null || !seenReceivers.Add(receiver.GetInstanceID()))
+                if (receiver == null)
                 {
                     continue;
                 }
 
                 Rigidbody body = receiver.GetComponent<Rigidbody>();
-                if (body != null)
+                if (body != null && seenBodies.Add(body.GetInstanceID()))
                 {
                     heldHandIndices.Add(i);
                     heldBodies.Add(body);

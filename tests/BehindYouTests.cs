@@ -74,7 +74,8 @@ public class BehindYouTests
         Rigidbody item = new GameObject().AddComponent<Rigidbody>();
         item.velocity = item.angularVelocity = new Vector3(1, 1, 1);
         Hand hand = Local.physicsRig.leftHand;
-        hand.AttachedReceiver = Local.physicsRig.rightHand.AttachedReceiver = item.gameObject.AddComponent<HandReciever>();
+        hand.AttachedReceiver = item.gameObject.AddComponent<HandReciever>();
+        Local.physicsRig.rightHand.AttachedReceiver = item.gameObject.AddComponent<HandReciever>();
         Vector3 handBefore = hand.rb.position;
 
         HitBy(new Vector3(-1, 0, 0));
